@@ -105,7 +105,7 @@ namespace KBiCarpeServer
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Recibir("ProgramLogin", pDataIN);
+            Recibir("ProgramLogin", (object)pDataIN);
             var usuarioIN = pDataIN != null && pDataIN.Length > 0 ? Convert.ToString(pDataIN[0]) : "";
             if (usuarioIN == "")
             {
@@ -121,7 +121,7 @@ namespace KBiCarpeServer
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
         {
-            Recibir("Generic", pDataIN);
+            Recibir("Generic", (object)pDataIN);
             pDataOUT = pDataIN;
             return pDataIN.Length;
         }
@@ -145,18 +145,18 @@ namespace KBiCarpeServer
 
         public int GenerarRMT(object[] pDataIN)
         {
-            Recibir("GenerarRMT", pDataIN);
+            Recibir("GenerarRMT", (object)pDataIN);
             return pDataIN.Length;
         }
 
         public void AsignaEmpresa(object[] pDataIN)
         {
-            Recibir("AsignaEmpresa", pDataIN);
+            Recibir("AsignaEmpresa", (object)pDataIN);
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Recibir("EjecutarSQL", pDataIN);
+            Recibir("EjecutarSQL", (object)pDataIN);
             pStError = "";
             try
             {
