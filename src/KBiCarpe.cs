@@ -37,8 +37,8 @@ namespace KBiCarpeBD
         string g_valueB;
 
         /// <summary>
-        /// Communication and timeout failures trigger one reconnect and one retry; a failure in the
-        /// retry is not caught here and reaches the caller unwrapped.
+        /// Communication and timeout failures trigger one reconnect, and only communication failures
+        /// one retry; a failure in the retry is not caught here and reaches the caller unwrapped.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -63,12 +63,11 @@ namespace KBiCarpeBD
                 if (rta == null) return System.DBNull.Value;
                 return rta;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                rta = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (rta == null) return System.DBNull.Value;
-                return rta;
+                // The server may have applied the delta already, so it is not sent again.
+                throw new COMException(e.GetType().FullName + Message);
             }
 
             catch (Exception e)
@@ -630,11 +629,12 @@ namespace KBiCarpeBD
         #endregion
 
         /// <summary>
-        /// Must be called before any other member; each call replaces the channel without closing
-        /// the previous one.
+        /// Must be called before any other member; each call releases the previous channel and
+        /// replaces it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
+            Dispose();
             g_valueA = valueA;
             g_valueB = valueB;
             var discovery = new ServiceWrapper<IKBiCarpeWCF>(valueA, valueB);

@@ -1,6 +1,9 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using KBiCarpeBD.ServiceReference;
 using Xunit;
 
 namespace KBiCarpeBD.Tests
@@ -61,6 +64,38 @@ namespace KBiCarpeBD.Tests
             Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => generico.Generic(new object[] { "a" }, out datos)).Message);
             ejecuta.Dispose();
             generico.Dispose();
+        }
+
+        /// <summary>
+        /// The stand-in server, slow to answer once AS_ApplyUpdates has applied the delta.
+        /// </summary>
+        class ServicioLento : KBiCarpeServer.KBiCarpeServicio, IKBiCarpeWCF
+        {
+            object IKBiCarpeWCF.AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+            {
+                var rta = AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                Thread.Sleep(2000);
+                return rta;
+            }
+        }
+
+        [Fact]
+        public void AS_ApplyUpdates_que_vence_no_envia_el_delta_otra_vez()
+        {
+            servidor.Abort();
+            servidor = new ServiceHost(typeof(ServicioLento));
+            servidor.AddServiceEndpoint(typeof(IKBiCarpeWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://" + Servidor.Host + ":" + Puerto + "/" + nameof(IKBiCarpeWCF));
+            servidor.Open();
+            using (var kbi = Servidor.Conectar(Puerto))
+            {
+                Servidor.Filas(kbi, "CREATE TABLE vencida (id INTEGER)");
+                // One second instead of the binding's minute, so the reply comes too late.
+                ((IContextChannel)typeof(KBiCarpe).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kbi)).OperationTimeout = TimeSpan.FromSeconds(1);
+                object owner = null;
+                int errores;
+                Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => kbi.AS_ApplyUpdates("vencida", "1", 0, out errores, ref owner)).Message);
+                Assert.Single(Servidor.Filas(kbi, "SELECT * FROM vencida"));
+            }
         }
 
         [Fact]
