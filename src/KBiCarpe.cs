@@ -33,8 +33,8 @@ namespace KBiCarpeBD
         /// Endpoint arguments saved by Set_Appserver so a reconnect can rebuild the channel without
         /// the client supplying them again.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         /// <summary>
         /// Communication and timeout failures trigger one reconnect, and only communication failures
@@ -614,7 +614,7 @@ namespace KBiCarpeBD
 
             // A faulted WCF channel cannot be reused, so a new one is created from the saved
             // endpoint values.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             // Login failures from ProgramLogin come back as a 0 return and are not treated as an
             // error here; only 1 throws.
@@ -632,12 +632,12 @@ namespace KBiCarpeBD
         /// Must be called before any other member; each call releases the previous channel and
         /// replaces it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
             Dispose();
-            g_valueA = valueA;
-            g_valueB = valueB;
-            var discovery = new ServiceWrapper<IKBiCarpeWCF>(valueA, valueB);
+            g_servidor = servidor;
+            g_puerto = puerto;
+            var discovery = new ServiceWrapper<IKBiCarpeWCF>(servidor, puerto);
             com = discovery.Channel;
 
         }
