@@ -494,9 +494,7 @@ namespace KBiCarpeBD
             {
 
                 object[] pDataIn = (object[])pDataIN;
-               int ret=  com.GenerarRMT(pDataIn);
-
-               return ret;
+                return com.GenerarRMT(pDataIn);
               
 
             }
@@ -637,8 +635,7 @@ namespace KBiCarpeBD
             Dispose();
             g_servidor = servidor;
             g_puerto = puerto;
-            var discovery = new ServiceWrapper<IKBiCarpeWCF>(servidor, puerto);
-            com = discovery.Channel;
+            com = new ServiceWrapper<IKBiCarpeWCF>(servidor, puerto).Channel;
 
         }
 
@@ -657,7 +654,7 @@ namespace KBiCarpeBD
                 if (((IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
                     ((IClientChannel)com).Abort();
                 else
-                    ((ICommunicationObject)(IClientChannel)com).Close();
+                    ((IClientChannel)com).Close();
             }
         }
     }
